@@ -18,14 +18,20 @@ namespace TerminalCustomControl_Framework4
         {
             DC = 0x00,
             AC = 0x01,
-            NaN
+            NaN,
+            DCValue = DC,
+            ACRMS = AC,
+            None = NaN
         }
 
         public enum Status_t : int
         {
             Panel,
             Loading,
-            Reload
+            Reload,
+            Ok = Panel,
+            Measuring = Loading,
+            Error = Reload
         }
 
         #region Control Component

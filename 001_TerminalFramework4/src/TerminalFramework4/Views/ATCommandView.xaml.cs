@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using TerminalCustomControl_Framework4;
+using Librarys = TerminalCustomControl_Framework4.Librarys;
 
 namespace TerminalFramework4.Views
 {

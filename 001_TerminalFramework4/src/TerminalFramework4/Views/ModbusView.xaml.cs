@@ -13,7 +13,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using TerminalFramework4.Librarys;
+using TerminalCustomControl_Framework4.Librarys;
 using TerminalCustomControl_Framework4;
 using MVVMGUITest.MVVM.Models;
 using MVVMGUITest.Librarys;

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Media.Animation;
 
-namespace TerminalFramework4.Librarys
+namespace TerminalCustomControl_Framework4.Librarys
 {
     /// <summary>
     /// Helpers that build and start a one-animation storyboard on a named element.
