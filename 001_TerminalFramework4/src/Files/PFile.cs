@@ -294,7 +294,7 @@ namespace Files
             }
             // Returns null when the first value is not text, e.g. "1,2".
             if (Line.First().Variable != Variable.String ) { return null; }
-            string NodesName = Line.ElementAt(0).Data;
+            string NodesName = (string)Line.ElementAt(0).Data;
             Line.RemoveFirst();
             return new Nodes(NodesName, Line.ToArray());
         }

@@ -136,7 +136,6 @@ namespace MVVMGUITest.Librarys
             Port.RtsEnable = true;
             Port.StopBits = StopBits;
             Port.WriteTimeout = 50;
-            Port.ReceivedBytesThreshold = 1;
             Port.RtsEnable = true;
             if(!Open())
                 return false;

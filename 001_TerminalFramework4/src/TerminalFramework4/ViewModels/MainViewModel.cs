@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TerminalFramework4.Views;
 using System.IO.Ports;
-using TerminalCustomControl_Framework4.CustomControl;
 using System.Windows.Automation.Peers;
 using System.Windows.Threading;
 using System.Windows;

@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Threading;
-using TerminalCustomControl_Framework4.FontProperties;
+using static TerminalCustomControl_Framework4.FontProperties;
 
 namespace TerminalFramework4.Views
 {

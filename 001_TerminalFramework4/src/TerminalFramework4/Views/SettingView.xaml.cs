@@ -40,6 +40,7 @@ namespace TerminalFramework4.Views
             // neither writes COMName back nor opens the port.
             comboCOM.SelectionChanged += ComboCOM_SelectionChanged;
             comboCOM.DropDownClosed += ComboCOM_DropDownClosed;
+            EnPlugInDetect.IsChecked = settingClass.EnPlugInDectect.Object;
             PeriodBox.SelectedIndex = settingClass.RecordPeriodIndex;
             RecordLocationTextBox.Text = settingClass.RecordLocation;
             MainTitle.SetBinding(TextBlock.TextProperty, settingClass.language.Setting_MainTitle.Binding);
@@ -140,6 +141,7 @@ namespace TerminalFramework4.Views
 
         private void EnPlugInDetect_Checked(object sender, RoutedEventArgs e)
         {
+            settingClass.EnPlugInDectect.Object = EnPlugInDetect.IsChecked;
             System.Windows.MessageBox.Show(settingClass.EnPlugInDectect.Object.ToString());
         }
 
