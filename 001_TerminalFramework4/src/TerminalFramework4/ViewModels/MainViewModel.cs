@@ -859,6 +859,7 @@ namespace TerminalFramework4.ViewModels
             COMConectRetryButtonRelayCommand = new RelayCommand(o =>
             {
                 comIndex = 0;
+                AddressIndex = 1;
                 WaitCount = 0;
                 IfFinished = false;
                 COMCheckFinished = true;
@@ -948,6 +949,7 @@ namespace TerminalFramework4.ViewModels
                             // and shows the overlay again.
                             setting.serialPort.SetFunc(ComCheckDataRecieved);
                             comIndex = 0;
+                            AddressIndex = 1;
                             WaitCount = 0;
                             IfFinished = false;
                             COMCheckFinished = true;

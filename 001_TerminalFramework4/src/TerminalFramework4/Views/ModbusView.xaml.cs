@@ -220,7 +220,7 @@ namespace TerminalFramework4.Views
             Intial_LoadSpinner();
             Initial_Timer();
             RecordTimerInitial();
-            ScanGrid.Visibility = Visibility;
+            ScanGrid.Visibility = Visibility.Hidden;
 
             Label_Scan.SetBinding(ContentControl.ContentProperty, settingClass.language.Modbus_label_Scan.Binding);
             Label_Address.SetBinding(ContentControl.ContentProperty, settingClass.language.Modbus_label_Address.Binding);
@@ -1360,7 +1360,7 @@ namespace TerminalFramework4.Views
             }
 			else
 			{
-                PlugInGuideGrid.Visibility = Visibility.Hidden;
+                PlugInGuideGrid.Visibility = Visibility.Collapsed;
 				GuideGrid.Visibility = Visibility.Hidden;
 				NextButton.Content = settingClass.language.Modbus_Guide_NextButton_sub1.Object;
             }
