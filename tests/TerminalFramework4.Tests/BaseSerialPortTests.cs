@@ -11,7 +11,7 @@ namespace TerminalFramework4.Tests
         {
             using (SerialLine line = new SerialLine())
             {
-                line.DeviceWrite("+01.234\r\n");
+                line.DeviceWrite("+01234\r\n");
                 BaseSerialPort port = new BaseSerialPort();
                 string received = string.Empty;
                 ManualResetEventSlim lineEnded = new ManualResetEventSlim();
@@ -24,7 +24,7 @@ namespace TerminalFramework4.Tests
                 }));
                 Assert.True(port.IsOpen);
                 Assert.True(lineEnded.Wait(5000));
-                Assert.Equal("+01.234\r\n", received);
+                Assert.Equal("+01234\r\n", received);
 
                 port.Write("AT+MEAS\r\n");
                 Assert.Equal("AT+MEAS\r\n", line.DeviceRead(9));
