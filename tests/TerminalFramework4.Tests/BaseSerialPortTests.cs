@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Threading;
 using MVVMGUITest.Librarys;
 using Xunit;
@@ -28,6 +30,43 @@ namespace TerminalFramework4.Tests
 
                 port.Write("AT+MEAS\r\n");
                 Assert.Equal("AT+MEAS\r\n", line.DeviceRead(9));
+                port.Dispose();
+            }
+        }
+
+        [Fact]
+        public void BytesDrainedWhileTheSensorStreamsAreAllKept()
+        {
+            using (SerialLine line = new SerialLine())
+            {
+                string text = new string('0', 200000);
+                Thread sensor = new Thread(() => { try { line.DeviceWrite(text); } catch (IOException) { } });
+                sensor.Start();
+                Thread.Sleep(300);
+                BaseSerialPort port = new BaseSerialPort();
+                int count = 0;
+
+                Assert.True(port.Initial(line.PortName, () => { }));
+                DateTime end = DateTime.Now.AddSeconds(10);
+                while (count < text.Length && DateTime.Now < end)
+                    count += port.BytesRecieved.Length;
+                port.Dispose();
+                Assert.Equal(text.Length, count);
+            }
+        }
+
+        [Fact]
+        public void ReadPutsTheBytesAfterTheOffset()
+        {
+            using (SerialLine line = new SerialLine())
+            {
+                BaseSerialPort port = new BaseSerialPort();
+                Assert.True(port.Initial(line.PortName));
+                // The read chain that Initial starts ends once its first read times out.
+                Thread.Sleep(400);
+                line.DeviceWrite("AT");
+
+                Assert.Equal(new byte[] { 0, (byte)'A', (byte)'T' }, port.Read(1, 2));
                 port.Dispose();
             }
         }

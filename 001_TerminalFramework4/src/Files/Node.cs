@@ -176,7 +176,7 @@ namespace Files
 
                 case Files.Variable.Binary:
                     V_t = Variable;
-                    this.Data = (long)Data;
+                    this.Data = (int)Data;
                     break;
 
                 default:
@@ -278,7 +278,8 @@ namespace Files
                         R = "0" + R;
                     return "0b" + R;
                 default:
-                    return "(" + Variable.ToString() + ")" + _Type.ToString();
+                    // A NaN node stores nothing, so _Type may be null here.
+                    return "(" + Variable.ToString() + ")" + _Type;
             }
         }
 

@@ -184,7 +184,8 @@ namespace Files
             FileStream FS;
             if (append == true) { FS = new FileStream(FileName, FileMode.Append); }
             else { FS = new FileStream(FileName, FileMode.Create); }
-            StreamWriter SW = new StreamWriter(FS, Encoding.UTF8);
+            // Closed, with its stream, on every way out, a failed write included.
+            using StreamWriter SW = new StreamWriter(FS, Encoding.UTF8);
             try
             {
                 SW.Write(ToString());
@@ -202,8 +203,9 @@ namespace Files
             if (File.Exists(FileName))
             {
                 Data.Clear();
-                FileStream FS = new FileStream(FileName, FileMode.Open, FileAccess.Read);
-                StreamReader SR = new StreamReader(FS, Encoding.UTF8);
+                // Both are closed on every way out of this block, a missing "@End" or a throw included.
+                using FileStream FS = new FileStream(FileName, FileMode.Open, FileAccess.Read);
+                using StreamReader SR = new StreamReader(FS, Encoding.UTF8);
                 string s;
                 while ((s = SR.ReadLine()) != null)
                 {
@@ -231,7 +233,9 @@ namespace Files
                                 NewList = new PList(ss.TrimStart('*'));
                                 break;
                             }
-                            NewList.AddNodes(StringLineVerify(ss));
+                            // A line with no text name gives null and is skipped.
+                            Nodes nodes = StringLineVerify(ss);
+                            if (nodes != null) { NewList.AddNodes(nodes); }
                             break;
                     }
                 }
@@ -292,8 +296,8 @@ namespace Files
                     if(s!="") { Line.AddLast(DataVerify(s)); }
                 }
             }
-            // Returns null when the first value is not text, e.g. "1,2".
-            if (Line.First().Variable != Variable.String ) { return null; }
+            // Returns null when the first value is not text, e.g. "1,2", or when there is none, e.g. ",,".
+            if (Line.Count == 0 || Line.First().Variable != Variable.String ) { return null; }
             string NodesName = (string)Line.ElementAt(0).Data;
             Line.RemoveFirst();
             return new Nodes(NodesName, Line.ToArray());
@@ -348,8 +352,8 @@ namespace Files
                         case "Int":
                         case "int":
                         case "int32":
-                        case "int64":
                         case "Int32": return new Node(Convert.ToInt32(Cast[1]));
+                        case "int64":
                         case "Int64": return new Node(Convert.ToInt64(Cast[1]));
                         case "Char":
                         case "char": return new Node(Convert.ToChar(Cast[1]));

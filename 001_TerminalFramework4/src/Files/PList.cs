@@ -6,8 +6,8 @@ using System.Linq;
 namespace Files
 {
     /// <summary>
-    /// Ordered entries of one section. The list is its own enumerator and shares one cursor, and
-    /// GetEnumerator does not rewind it. A second foreach yields nothing until Reset is called.
+    /// Ordered entries of one section. Each foreach gets its own enumerator over the entries, so
+    /// a second or nested foreach starts from the first entry.
     /// </summary>
     public class PList : IEnumerator,IEnumerable
     {
@@ -94,7 +94,7 @@ namespace Files
 
         public bool AddNodes(Nodes nodes)
         {
-            if (CheckExist(Name) == false) { Data.AddLast(nodes); return true; }
+            if (CheckExist(nodes.Name) == false) { Data.AddLast(nodes); return true; }
             ErrHandler.Show(ErrorDiscription.RepeatedName + "Name:" + Name + " //AddNodes(" + nodes.Name + ")");
             return false;
         }
@@ -215,7 +215,7 @@ namespace Files
 
         public IEnumerator GetEnumerator()
         {
-            return this;
+            return Data.GetEnumerator();
         }
 
         public bool MoveNext()

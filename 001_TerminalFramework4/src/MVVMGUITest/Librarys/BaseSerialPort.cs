@@ -86,9 +86,12 @@ namespace MVVMGUITest.Librarys
         {
             get
             {
-                var ret = Encoding.ASCII.GetString((RxBuffer.ToArray()));
-                RxBuffer.Clear();
-                return ret;
+                lock (RxBuffer)
+                {
+                    var ret = Encoding.ASCII.GetString((RxBuffer.ToArray()));
+                    RxBuffer.Clear();
+                    return ret;
+                }
             }
         }
         public int BytesToRead => RxBuffer.Count();
@@ -99,9 +102,12 @@ namespace MVVMGUITest.Librarys
         {
             get
             {
-                var ret = RxBuffer.ToArray();
-                RxBuffer.Clear();
-                return ret;
+                lock (RxBuffer)
+                {
+                    var ret = RxBuffer.ToArray();
+                    RxBuffer.Clear();
+                    return ret;
+                }
             }
         }
 
@@ -109,9 +115,12 @@ namespace MVVMGUITest.Librarys
         {
             get
             {
-                string ret = Encoding.ASCII.GetString((RxBuffer.ToArray()));
-                RxBuffer.Clear();
-                return ret;
+                lock (RxBuffer)
+                {
+                    string ret = Encoding.ASCII.GetString((RxBuffer.ToArray()));
+                    RxBuffer.Clear();
+                    return ret;
+                }
             }
         }
 
@@ -176,9 +185,13 @@ namespace MVVMGUITest.Librarys
                         byte[] recievedData = new byte[actualLength];
                         Buffer.BlockCopy(buffer, 0, recievedData, 0, actualLength);
                         _dataReceived = recievedData;
-                        foreach (byte value in _dataReceived)
+                        // The getters drain RxBuffer from other threads, so both sides lock it.
+                        lock (RxBuffer)
                         {
-                            RxBuffer.Enqueue(value);
+                            foreach (byte value in _dataReceived)
+                            {
+                                RxBuffer.Enqueue(value);
+                            }
                         }
                         //Operate DataRecieve Event;
                         DataRecieveFunc();
@@ -295,8 +308,9 @@ namespace MVVMGUITest.Librarys
 
         public byte[] Read(int offset, int Count)
         {
-            var readBuffer = new byte[Count];
-            // Stream.Read may fill fewer than Count bytes. The rest of the array stays zero.
+            var readBuffer = new byte[offset + Count];
+            // The bytes land from offset on. Stream.Read may fill fewer than Count bytes. The rest
+            // of the array stays zero.
             Port.BaseStream.Read(readBuffer, offset, Count);
             return readBuffer;
         }

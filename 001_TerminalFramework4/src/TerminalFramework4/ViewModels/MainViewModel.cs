@@ -838,14 +838,13 @@ namespace TerminalFramework4.ViewModels
                 SettingIsChecked = true;
                 CurrentView = SettingView;
                 setting._COMList.RefreshSerialCOMList();
-                // Only fills the selection when none is made yet. Items match by substring of the
-                // stored port name, and each match overwrites SelectedIndex, so the last match in
-                // the list wins.
+                // Only fills the selection when none is made yet. Items match on the port name
+                // before the tab, so "COM1" does not select "COM10".
                 if (setting.COMName.Object != null && SettingView.comboCOM.SelectedItem == null)
                 {
                     for (int i = 0; i < SettingView.comboCOM.Items.Count; i++)
                     {
-                        if (SettingView.comboCOM.Items[i].ToString().Contains(setting.COMName.Object))
+                        if (SettingView.comboCOM.Items[i].ToString().Split('\t')[0] == setting.COMName.Object.Split('\t')[0])
                         {
                             SettingView.comboCOM.SelectedIndex = i;
                             SettingView.connectState = SettingView.COMConnectState.Connected;
@@ -903,14 +902,13 @@ namespace TerminalFramework4.ViewModels
             {
                 try
                 {
-                    System.Diagnostics.Process ps = new System.Diagnostics.Process();
-                    // The guide path is relative to the application folder. WaitForExit blocks the
-                    // calling thread until the opened program exits. Any failure, including a
-                    // missing file, shows the same generic warning.
+                    using System.Diagnostics.Process ps = new System.Diagnostics.Process();
+                    // The guide path is relative to the application folder. The opened program runs
+                    // on its own, so the window stays responsive. Any failure, including a missing
+                    // file, shows the same generic warning.
                     Uri u = new Uri(AppDomain.CurrentDomain.BaseDirectory + setting.SelectedUserGuidePath, UriKind.RelativeOrAbsolute);
                     ps.StartInfo.FileName = u.LocalPath;
                     ps.Start();
-                    ps.WaitForExit();
                 }
                 catch (Exception)
                 {

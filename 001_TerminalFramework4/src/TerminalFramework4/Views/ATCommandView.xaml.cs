@@ -42,6 +42,9 @@ namespace TerminalFramework4.Views
                     stime = DateTime.Now;
                     RecordTimer.Start();  // 啟用計時器(錄影時間)
                     InitialRecordFile();  // 儲存記錄檔案，並建立文件修改狀態
+                    // A file that could not be opened has already turned recording off.
+                    if (!_enRecord)
+                        return;
                     RecordFlag = true;
                     // 更改設定文字
                     RecordButton.BorderOpacity = 0.6;
@@ -289,8 +292,11 @@ namespace TerminalFramework4.Views
                                         else
                                             fs.WriteLine($",NaN");
                                     }
-                                    catch (Exception)
+                                    catch (Exception ex)
                                     {
+                                        // A failed write ends recording and says why.
+                                        EnRecord = false;
+                                        MessageBox.Show(ex.ToString());
                                     }
                                     RecordFlag = false;
                                 }

@@ -83,6 +83,9 @@ namespace TerminalFramework4.Views
                     stime = DateTime.Now;
                     ptime = stime;
                     InitialRecordFile();
+                    // A file that could not be opened has already turned recording off.
+                    if (!_enRecord)
+                        return;
                     RecordFlag = true;
                     timer.Start();
                     
@@ -209,7 +212,11 @@ namespace TerminalFramework4.Views
                                             fs.WriteLine(DateTime.Now.ToString("yyy/MM/dd HH:mm:ss.ff") + "," + signedData.ToString());
                                         }
                                         catch (Exception exp)
-                                        { }
+                                        {
+                                            // A failed write ends recording and says why.
+                                            EnRecord = false;
+                                            MessageBox.Show(exp.ToString());
+                                        }
                                         // RecordFlag is raised by the timer once per RecordPeriod
                                         // and dropped here, so at most one line is written per
                                         // period.

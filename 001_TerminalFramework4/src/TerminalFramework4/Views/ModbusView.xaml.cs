@@ -113,6 +113,9 @@ namespace TerminalFramework4.Views
                     stime = DateTime.Now;
                     RecordTimer.Start();
                     InitialRecordFile();
+                    // A file that could not be opened has already turned recording off.
+                    if (!_enRecord)
+                        return;
                     RecordFlag = true;
                     RecordAddrStart = false;
                     RecordButton.BorderOpacity = 0.6;
@@ -439,7 +442,7 @@ namespace TerminalFramework4.Views
         DispatcherTimer CommandTimer;
 
         public enum AutoPlugInDetectStep { InitialSearch, FirstSearch, CheckValidAddress, ChangeAddress, Off };
-        private AutoPlugInDetectStep detectStep = AutoPlugInDetectStep.FirstSearch;
+        private AutoPlugInDetectStep detectStep = AutoPlugInDetectStep.InitialSearch;
 
 
         /// <summary>
@@ -848,8 +851,8 @@ namespace TerminalFramework4.Views
         /// For function 0x03 the data bytes arrive big-endian; AddFirst reverses them so
         /// BitConverter.ToInt32 reads them little-endian. Example: data 00 00 30 39 becomes 39 30
         /// 00 00, read as 12345. Fewer than four data bytes make ToInt32 throw, which returns NaN.
-        /// With more than four, only the last four are read. Any other function code also gives
-        /// NaN.
+        /// With more than four, only the last four are read. For function 0x06 the value is data
+        /// bytes 4 (high) and 5 (low). Any other function code also gives NaN.
         /// </summary>
         public double TransferData(byte[] HexData)
         {
@@ -870,7 +873,7 @@ namespace TerminalFramework4.Views
                 }
                 else if (HexData[1] == 0x06)
                 {
-                    return HexData[4] << 2 + HexData[5];
+                    return (HexData[4] << 8) + HexData[5];
                 }
                 else
                 {

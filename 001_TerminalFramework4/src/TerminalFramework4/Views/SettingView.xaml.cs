@@ -227,6 +227,7 @@ namespace TerminalFramework4.Views
                 // strings.
                 OnLanguageChangeExeption();
                 LanguageBox.SelectedIndex = settingClass.DefaultLanguage;
+                settingClass.SelectedLanguage = settingClass.DefaultLanguage;
 
                 settingClass.SaveFile();
 
@@ -310,7 +311,7 @@ namespace TerminalFramework4.Views
         }
         private void OpenFileLocationButton_Click(object sender, RoutedEventArgs e)
         {        
-            Process OpenFileLocationExplorer = new Process();       
+            using Process OpenFileLocationExplorer = new Process();       
             try 
             {
                 string Location = RecordLocationTextBox.Text;

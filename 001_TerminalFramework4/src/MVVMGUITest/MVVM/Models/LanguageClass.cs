@@ -190,8 +190,8 @@ namespace MVVMGUITest.MVVM.Models
             Modbus_button_DC.Object = ("DC");
             Modbus_button_Temperature.Object = ("Temperature");
 
-            Modbus_button_Rescan_Popup.Object = (" Find Valid Sensor From (02H to (14H Address");
-            Modbus_button_FactoryReset_Popup.Object = ("Reset All Sensor to Factory Address(01H");
+            Modbus_button_Rescan_Popup.Object = (" Find Valid Sensor From (02H) to (14H) Address");
+            Modbus_button_FactoryReset_Popup.Object = ("Reset All Sensor to Factory Address(01H)");
             Modbus_button_Zeroing_Popup.Object = ("Reset Sensor Current.");
             Modbus_button_AC_Popup.Object = ("Set Measure Mode To AC.");
             Modbus_button_DC_Popup.Object = ("Set Measure Mode To DC.");

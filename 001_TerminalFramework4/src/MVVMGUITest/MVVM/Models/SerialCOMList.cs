@@ -60,6 +60,8 @@ namespace MVVMGUITest.MVVM.Models
             _COMList.Clear();
             // Plug-and-play devices whose caption contains "(COM", such as "USB Serial Port
             // (COM3)". That caption splits into the key "COM3" and the value "USB Serial Port ".
+            // The port part is the last one, so a caption with a parenthesised word before it,
+            // such as "Intel(R) SOL (COM4)", still gives the key "COM4".
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE Caption like '%(COM%'"))
             {
                 string[] portList = SerialPort.GetPortNames();
@@ -67,7 +69,7 @@ namespace MVVMGUITest.MVVM.Models
                 foreach (ManagementBaseObject str in searcher.Get().Cast<ManagementBaseObject>().ToList())
                 {
                     string[] R = str["Caption"].ToString().Split(new char[] { '(' });
-                    _COMList.AddLast(new KeyValuePair<string, string>(R[1].Replace(")", ""), R[0]));
+                    _COMList.AddLast(new KeyValuePair<string, string>(R[R.Length - 1].Replace(")", ""), R[0]));
                 }
 
                 string[] CPL = GetDeviceID();
