@@ -128,15 +128,17 @@ namespace TerminalCustomControl_Framework4
             set { SetValue(InnerBorderBrushProperty, value); }
         }
         /// <summary>
-        /// Needs an applied template that contains a Border named "InnerBorder"; otherwise ib is
-        /// null and ib.Name throws. Opacity animates from 0.2 to 0.4 over 300 ms. Because From is
+        /// Does nothing until a template with a Border named "InnerBorder" is applied, so IsChecked
+        /// can be set before that. Opacity animates from 0.2 to 0.4 over 300 ms. Because From is
         /// fixed, toggling mid-animation jumps back to 0.2. The storyboard holds its end value, so
         /// Opacity stays at 0.4 afterwards, and InnerBorderOpacity is not touched.
         /// </summary>
         public static void InnerBorderSelected(DependencyObject d)
         {
             DisplayPanel BVToolBarIconButton = d as DisplayPanel;
-            Border ib = BVToolBarIconButton.Template.FindName("InnerBorder", BVToolBarIconButton) as Border;
+            Border ib = BVToolBarIconButton.Template?.FindName("InnerBorder", BVToolBarIconButton) as Border;
+            if (ib == null)
+                return;
             DoubleAnimation DA = new DoubleAnimation();
             DA.From = 0.2;
             DA.To = 0.4;
@@ -154,7 +156,9 @@ namespace TerminalCustomControl_Framework4
         public static void InnerBorderUnSelected(DependencyObject d)
         {
             DisplayPanel BVToolBarIconButton = d as DisplayPanel;
-            Border ib = BVToolBarIconButton.Template.FindName("InnerBorder", BVToolBarIconButton) as Border;
+            Border ib = BVToolBarIconButton.Template?.FindName("InnerBorder", BVToolBarIconButton) as Border;
+            if (ib == null)
+                return;
             DoubleAnimation DA = new DoubleAnimation();
             DA.From = 0.4;
             DA.To = 0.2;
@@ -287,6 +291,7 @@ namespace TerminalCustomControl_Framework4
 
         private Button CancelButton;
         private ReloadButtton reloadButtton;
+        private bool IsHandlerAdded = false;
 
         /// <summary>
         /// These flags, not Status, decide whether each On/Off call does anything. The starting
@@ -314,15 +319,15 @@ namespace TerminalCustomControl_Framework4
 
         /// <summary>
         /// Mirror of OnLoading: opacity goes from 1 to 0 over 400 ms, and the spinner is collapsed
-        /// right after the call.
+        /// when that fade ends, unless OnLoading has shown it again by then.
         /// </summary>
         public void OffLoading()
         {
             if (IsLoad)
             {
                 LoadingSpinner loadingSpinner = this.Template.FindName("loadspinner", this) as LoadingSpinner;
-                UIAnimation.DoubleAnimation(loadingSpinner, UIElement.OpacityProperty, 1, 0, new TimeSpan(0, 0, 0, 0, 400));
-                LoadSpinnerVisibility = Visibility.Collapsed;
+                UIAnimation.DoubleAnimation(loadingSpinner, UIElement.OpacityProperty, 1, 0, new TimeSpan(0, 0, 0, 0, 400),
+                    (sender, e) => { if (!IsLoad) LoadSpinnerVisibility = Visibility.Collapsed; });
                 IsLoad = false;
             }
         }
@@ -389,15 +394,15 @@ namespace TerminalCustomControl_Framework4
 
         /// <summary>
         /// Mirror of OnReload: opacity goes from 1 to 0 over 400 ms, and the button is collapsed
-        /// right after the call.
+        /// when that fade ends, unless OnReload has shown it again by then.
         /// </summary>
         public void OffReload()
         {
             if (IsReload)
             {
                 ReloadButtton btn = this.Template.FindName("reloadbutton", this) as ReloadButtton;
-                UIAnimation.DoubleAnimation(btn, UIElement.OpacityProperty, 1, 0, new TimeSpan(0, 0, 0, 0, 400));
-                ReloadButtonVisibility = Visibility.Collapsed;
+                UIAnimation.DoubleAnimation(btn, UIElement.OpacityProperty, 1, 0, new TimeSpan(0, 0, 0, 0, 400),
+                    (sender, e) => { if (!IsReload) ReloadButtonVisibility = Visibility.Collapsed; });
                 IsReload = false;
             }
         }
@@ -773,8 +778,11 @@ namespace TerminalCustomControl_Framework4
 
             reloadButtton = this.Template.FindName("reloadbutton", this) as ReloadButtton;
             reloadButtton.Click += (object sender, RoutedEventArgs args) => OnReloadClick();
-            // Any mouse button pressed anywhere on the control toggles the selection.
-            this.MouseDown += (object sender, System.Windows.Input.MouseButtonEventArgs args) => OnClick();
+            // Any mouse button pressed anywhere on the control toggles the selection. The handler
+            // is on the control itself, so a later template does not add it again.
+            if (!IsHandlerAdded)
+                this.MouseDown += (object sender, System.Windows.Input.MouseButtonEventArgs args) => OnClick();
+            IsHandlerAdded = true;
         }
 
         protected virtual void OnMouseEnterCancelButtton()

@@ -13,6 +13,7 @@ namespace TerminalCustomControl_Framework4
     public class EnableButton : Control
     {
         private Grid InnerGrid;
+        private bool IsHandlerAdded = false;
 
         public static readonly DependencyProperty EllipseStrokeProperty = DependencyProperty.Register(
             "EllipseStroke",
@@ -236,15 +237,20 @@ namespace TerminalCustomControl_Framework4
                 IsChecked = !IsChecked;
                 OnCheckChanged();
             };
-            SizeChanged += (sender, e) =>
+            // The handler is on the control itself, so a later template does not add it again.
+            if (!IsHandlerAdded)
             {
-                // Any size from layout or the caller is replaced, so the control always ends up 50
-                // x 30.
-                MinHeight = 30.0;
-                MinWidth = 50.0;
-                Height = 30.0;
-                Width = 50.0;
-            };
+                SizeChanged += (sender, e) =>
+                {
+                    // Any size from layout or the caller is replaced, so the control always ends
+                    // up 50 x 30.
+                    MinHeight = 30.0;
+                    MinWidth = 50.0;
+                    Height = 30.0;
+                    Width = 50.0;
+                };
+                IsHandlerAdded = true;
+            }
             base.OnApplyTemplate();
         }
     }

@@ -15,6 +15,10 @@ namespace TerminalCustomControl_Framework4
         private Polygon polygon;
         private Line line1;
         private Line line2;
+        /// <summary>
+        /// The handlers on the button itself are added on the first template only.
+        /// </summary>
+        private bool IsHandlerAdded = false;
 
         public static readonly DependencyProperty CornerRadiusProperty =
         DependencyProperty.Register(
@@ -163,6 +167,11 @@ namespace TerminalCustomControl_Framework4
             polygon = Template.FindName("polygon", this) as Polygon;
             line1 = Template.FindName("line1", this) as Line;
             line2 = Template.FindName("line2", this) as Line;
+            // A later template only needs its parts found again: the handlers below read them
+            // through the fields.
+            if (IsHandlerAdded)
+                return;
+            IsHandlerAdded = true;
             // Geometry follows ActualHeight and is rebuilt only when the size changes. A new
             // PlaySignStrokThickness moves the bars only after the next resize. Null template
             // parts throw here.

@@ -60,8 +60,11 @@ namespace TerminalCustomControl_Framework4 {
       // Clicked bubbles, so a container can handle clicks from several AddButtons in one place.
       ClickedEvent = EventManager.RegisterRoutedEvent("Clicked", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(AddButton));
     }
+    private bool IsHandlerAdded = false;
     public override void OnApplyTemplate() {
-      MouseDown += (sender, args) => OnClick();
+      // The handler is on the control itself, so a later template does not add it again.
+      if (!IsHandlerAdded) MouseDown += (sender, args) => OnClick();
+      IsHandlerAdded = true;
       base.OnApplyTemplate();
     }
     protected virtual void OnClick() {
@@ -136,9 +139,10 @@ namespace TerminalCustomControl_Framework4 {
       if (Label < 0) current.SignText = "-";
       else current.SignText = " ";
       Label = Math.Abs(Label);
-      // SignText is set before this check, so a NaN reading clears the sign to a space but leaves
-      // IntergerText and DigitText showing the previous reading.
-      if (Double.IsNaN(Label)) return;
+      // SignText is set before this check, so a NaN or infinite reading, which has no digits to
+      // split, clears the sign to a space or "-" but leaves IntergerText and DigitText showing the
+      // previous reading.
+      if (Double.IsNaN(Label) || Double.IsInfinity(Label)) return;
       string stringFormat;
       // The width of the decimal part shrinks as the whole part grows, so the reading keeps four
       // significant digits, e.g. 123.45 gives "123.5", 12.345 gives "12.35" (F2 rounds half away

@@ -18,8 +18,9 @@ namespace TerminalCustomControl_Framework4.Librarys
         /// <param name="From">起始值</param>
         /// <param name="To">終止值</param>
         /// <param name="Duration">變換總時間</param>
+        /// <param name="Completed">Runs when the animation ends, if given.</param>
         public static void DoubleAnimation(FrameworkElement element, DependencyProperty property,
-                double From, double To, TimeSpan Duration)
+                double From, double To, TimeSpan Duration, EventHandler Completed = null)
         {
             DoubleAnimation a = new DoubleAnimation();
             a.From = From;
@@ -33,6 +34,9 @@ namespace TerminalCustomControl_Framework4.Librarys
 
             Storyboard s = new Storyboard();
             s.Children.Add(a);
+            // Added before Begin, because the clock that Begin makes takes the handlers then.
+            if (Completed != null)
+                s.Completed += Completed;
             // The element acts as the containing object for that name lookup.
             s.Begin(element);
         }
