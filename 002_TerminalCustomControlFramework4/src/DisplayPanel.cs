@@ -775,6 +775,7 @@ namespace TerminalCustomControl_Framework4
             CancelButton = this.Template.FindName("CancelButton", this) as Button;
             CancelButton.Click += (object sender, RoutedEventArgs args) => OnCancelClick();
             CancelButton.MouseEnter += (object sender, System.Windows.Input.MouseEventArgs args) => OnMouseEnterCancelButtton();
+            CancelButton.MouseLeave += (object sender, System.Windows.Input.MouseEventArgs args) => IsMouseOnCancelButton = false;
 
             reloadButtton = this.Template.FindName("reloadbutton", this) as ReloadButtton;
             reloadButtton.Click += (object sender, RoutedEventArgs args) => OnReloadClick();
@@ -787,9 +788,8 @@ namespace TerminalCustomControl_Framework4
 
         protected virtual void OnMouseEnterCancelButtton()
         {
-            // Flips on every entry rather than setting true. There is no leave handler, so the
-            // value alternates between successive entries.
-            IsMouseOnCancelButton = !IsMouseOnCancelButton;
+            // True while the mouse is on the button; the button's MouseLeave sets it back to false.
+            IsMouseOnCancelButton = true;
             RaiseEvent(new RoutedEventArgs(MouseEnter_CancelButtonEvent, this));
         }
 

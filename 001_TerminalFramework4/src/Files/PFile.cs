@@ -210,8 +210,8 @@ namespace Files
                 while ((s = SR.ReadLine()) != null)
                 {
                     string ss="";
-                    // Keeps the text before the first '/', so "Rate,1/2 //x" yields "Rate,1".
-                    if (s.Contains("//")) { ss = s.Split('/')[0]; }
+                    // Keeps the text before the first "//", so "Rate,1/2 //x" yields "Rate,1/2 ".
+                    if (s.Contains("//")) { ss = s.Substring(0, s.IndexOf("//")); }
                     else { ss = s; }
                     // Tabs are removed everywhere, including inside quoted text.
                     if (ss.Contains("\t")) { ss = ss.Replace("\t", ""); }
@@ -284,7 +284,9 @@ namespace Files
                             foreach (String s in SAd.Split(',')) { if (s != "") { Line.AddLast(DataVerify(s)); } }
                         }
                     }
-                    else if (SAd == "" & Count!= SAc.Length-1)  //無效數值不處理，但不是最後一位的無效數值代表String  /加入""值
+                    // The empty piece before a leading quote is skipped, so the line "Port 1",9600 is
+                    // named Port 1.
+                    else if (SAd == "" & Count != 0 & Count!= SAc.Length-1)  //無效數值不處理，但不是最後一位的無效數值代表String  /加入""值
                     { Line.AddLast(new Node(SAd, Variable.String)); }
                     Count++;
                 }
@@ -378,9 +380,9 @@ namespace Files
             string Process = Data.Trim(' ');
             if (Process.Length > 1 && Process.ElementAt(0) == '0')
             {
-                // Parsed as Int32 and widened. More than eight hex digits fail, and the value is
-                // kept as text.
-                if (Process.ElementAt(1) == 'X' || Process.ElementAt(1) == 'x') { try { return new Node((long)Int32.Parse(Process.Split(Process.ElementAt(1))[1], System.Globalization.NumberStyles.HexNumber), Variable.Hex); } catch (Exception) { } }
+                // Parsed as UInt32 and widened, so "0xFFFFFFFF" is 4294967295. More than eight
+                // hex digits fail, and the value is kept as text.
+                if (Process.ElementAt(1) == 'X' || Process.ElementAt(1) == 'x') { try { return new Node((long)UInt32.Parse(Process.Split(Process.ElementAt(1))[1], System.Globalization.NumberStyles.HexNumber), Variable.Hex); } catch (Exception) { } }
                 // Splits on the 'b' or 'B', so "0b101" gives "101", which is 5. A digit other than
                 // 0 or 1 fails, and the value stays text.
                 if (Process.ElementAt(1) == 'b' || Process.ElementAt(1) == 'B') { if (Process.Split(Process.ElementAt(1))[1].All(char.IsDigit)) { try { return new Node(Convert.ToInt64(Process.Split(Process.ElementAt(1))[1], 2), Variable.Binary); } catch { } } }

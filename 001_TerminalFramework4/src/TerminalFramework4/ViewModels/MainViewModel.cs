@@ -552,9 +552,17 @@ namespace TerminalFramework4.ViewModels
                     break;
 
                 // Reached once the high Modbus pass has covered every port (NaN). Detection stops,
-                // and the retry button and failure text replace the spinner.
+                // the last probed port is closed, and the retry button and failure text replace
+                // the spinner.
                 default:
                     COMDetectTimer.Stop();
+                    if (setting.serialPort != null)
+                    {
+                        if (setting.serialPort.IsOpen)
+                        {
+                            setting.serialPort.Close();
+                        }
+                    }
                     RetryButtonVisibility = Visibility.Visible;
                     COMDetectDiscription = setting.language.MainWindow_COMDectection_FailDiscription.Object;
                     LoadSpinnerVisibility = Visibility.Collapsed;
