@@ -556,13 +556,8 @@ namespace TerminalFramework4.ViewModels
                 // the spinner.
                 default:
                     COMDetectTimer.Stop();
-                    if (setting.serialPort != null)
-                    {
-                        if (setting.serialPort.IsOpen)
-                        {
-                            setting.serialPort.Close();
-                        }
-                    }
+                    // Close does nothing on a port that is not open.
+                    setting.serialPort?.Close();
                     RetryButtonVisibility = Visibility.Visible;
                     COMDetectDiscription = setting.language.MainWindow_COMDectection_FailDiscription.Object;
                     LoadSpinnerVisibility = Visibility.Collapsed;
