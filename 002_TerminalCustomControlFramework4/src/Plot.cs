@@ -38,7 +38,7 @@ namespace TerminalCustomControl_Framework4
         public static readonly DependencyProperty AxisAutoSettingProperty = DependencyProperty.Register("AxisAutoSetting",
                 typeof(bool),
                 typeof(Plot),
-                new FrameworkPropertyMetadata((bool)false, FrameworkPropertyMetadataOptions.AffectsMeasure, new PropertyChangedCallback(OnXAxisAutoSettingChanged), new CoerceValueCallback(CoerceXAxisAutoSetting)));
+                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsMeasure, new PropertyChangedCallback(OnXAxisAutoSettingChanged), new CoerceValueCallback(CoerceXAxisAutoSetting)));
 
         public bool AxisAutoSetting
         {

@@ -266,7 +266,7 @@ namespace Files
                 case Variable.Hex:
                     // Hex uses lowercase digits and is padded to at least two of them. Example: 10
                     // gives "0x0a" and 255 gives "0xff".
-                    if ((long)_Type < (long)16)
+                    if ((long)_Type < 16)
                         return "0x0" + Convert.ToString((long)_Type, 16);
                     else
                         return "0x" + Convert.ToString((long)_Type, 16);

@@ -382,7 +382,7 @@ namespace Files
             {
                 // Parsed as UInt32 and widened, so "0xFFFFFFFF" is 4294967295. More than eight
                 // hex digits fail, and the value is kept as text.
-                if (Process.ElementAt(1) == 'X' || Process.ElementAt(1) == 'x') { try { return new Node((long)UInt32.Parse(Process.Split(Process.ElementAt(1))[1], System.Globalization.NumberStyles.HexNumber), Variable.Hex); } catch (Exception) { } }
+                if (Process.ElementAt(1) == 'X' || Process.ElementAt(1) == 'x') { try { return new Node(UInt32.Parse(Process.Split(Process.ElementAt(1))[1], System.Globalization.NumberStyles.HexNumber), Variable.Hex); } catch (Exception) { } }
                 // Splits on the 'b' or 'B', so "0b101" gives "101", which is 5. A digit other than
                 // 0 or 1 fails, and the value stays text.
                 if (Process.ElementAt(1) == 'b' || Process.ElementAt(1) == 'B') { if (Process.Split(Process.ElementAt(1))[1].All(char.IsDigit)) { try { return new Node(Convert.ToInt64(Process.Split(Process.ElementAt(1))[1], 2), Variable.Binary); } catch { } } }

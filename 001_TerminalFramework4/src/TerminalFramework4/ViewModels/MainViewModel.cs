@@ -606,7 +606,7 @@ namespace TerminalFramework4.ViewModels
         public void ComCheckFinished()
         {
             setting.COMName.Object = setting.serialPort.PortName;
-            ((COMDetectView)COMdetectView).COMDetectGrid.Visibility = Visibility.Collapsed;
+            COMdetectView.COMDetectGrid.Visibility = Visibility.Collapsed;
             MainBorderIsEnabled = true;
             setting.COMConnectCheckTimer.Start();
         }
@@ -786,9 +786,9 @@ namespace TerminalFramework4.ViewModels
             SettingView = new SettingView(setting);
             SettingView.LanguageChangeExeption += delegate
             {
-                ((COMDetectView)COMdetectView).MainTitle.Text = setting.language.MainWindow_COMDectection_MainTitle.Object;
-                ((COMDetectView)COMdetectView).COMDetacRetry.Content = setting.language.MainWindow_COMDectection_button_Retry.Object;
-                ((COMDetectView)COMdetectView).COMDetactCancelButton.Content = setting.language.MainWindow_COMDectection_button_Skip.Object;
+                COMdetectView.MainTitle.Text = setting.language.MainWindow_COMDectection_MainTitle.Object;
+                COMdetectView.COMDetacRetry.Content = setting.language.MainWindow_COMDectection_button_Retry.Object;
+                COMdetectView.COMDetactCancelButton.Content = setting.language.MainWindow_COMDectection_button_Skip.Object;
             };
             
             InitContinuousView();
@@ -878,12 +878,12 @@ namespace TerminalFramework4.ViewModels
             COMDetectTimer.Interval = new TimeSpan(0, 0, 0, 0, 1);
             COMDetectTimer.Tick += COMDetectTimer_Tick;
             COMDetectTimer.Start();
-            ((COMDetectView)COMdetectView).COMDetactCancelButton.Click += delegate
+            COMdetectView.COMDetactCancelButton.Click += delegate
             {
                 // Skip ends detection without a port and clears COMName. Unlike ComCheckFinished,
                 // it does not start the connection check, so no reconnect prompt follows.
                 COMDetectTimer.Stop();
-                ((COMDetectView)COMdetectView).COMDetectGrid.Visibility = Visibility.Collapsed;
+                COMdetectView.COMDetectGrid.Visibility = Visibility.Collapsed;
                 MainBorderIsEnabled = true;
                 if (setting.serialPort.IsOpen)
                 {
@@ -958,7 +958,7 @@ namespace TerminalFramework4.ViewModels
                             RetryButtonVisibility = Visibility.Collapsed;
                             LoadSpinnerVisibility = Visibility.Visible;
                             detectMode = DetectMode_t.Continuous;
-                            ((COMDetectView)COMdetectView).COMDetectGrid.Visibility = Visibility.Visible;
+                            COMdetectView.COMDetectGrid.Visibility = Visibility.Visible;
                             COMDetectTimer.Start();
                         }
                     }

@@ -53,7 +53,7 @@ namespace TerminalFramework4.Views
             Edit_Button.SetBinding(ContentProperty, settingClass.language.Setting_button_Edit.Binding);
             default_button.SetBinding(ContentProperty, settingClass.language.Setting_button_default.Binding);
             FOpenFileLocationText.SetBinding(TextBlock.TextProperty, settingClass.language.Setting_OpenFolderPopup.Binding);
-            Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_SelectCOM.Object as string;
+            Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_SelectCOM.Object;
         }
 
         #region Custom Event 
@@ -89,18 +89,18 @@ namespace TerminalFramework4.Views
                 string COMName = comboCOM.SelectedItem.ToString().Split('\t')[0];
                 if (settingClass.serialPort.Initial(COMName))
                 {
-                    Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_Connected.Object as string;
+                    Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_Connected.Object;
                     connectState = COMConnectState.Connected;
                 }
                 else
                 {
-                    Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_ConnectFail.Object as string;
+                    Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_ConnectFail.Object;
                     connectState = COMConnectState.ConnectFail;
                 }
             }
             else
             {
-                Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_SelectCOM.Object as string;
+                Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_SelectCOM.Object;
                 connectState = COMConnectState.SelectCOM;
             }
         }
@@ -165,14 +165,14 @@ namespace TerminalFramework4.Views
                 switch (connectState)
                 {
                     case COMConnectState.Connected:
-                        Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_Connected.Object as string;
+                        Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_Connected.Object;
                         break;
 
                     case COMConnectState.ConnectFail:
-                        Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_ConnectFail.Object as string;
+                        Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_ConnectFail.Object;
                         break;
                     case COMConnectState.SelectCOM:
-                        Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_SelectCOM.Object as string;
+                        Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_SelectCOM.Object;
                         break;
                     default:
                         break;
@@ -234,14 +234,14 @@ namespace TerminalFramework4.Views
                 switch (connectState)
                 {
                     case COMConnectState.Connected:
-                        Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_Connected.Object as string;
+                        Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_Connected.Object;
                         break;
 
                     case COMConnectState.ConnectFail:
-                        Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_ConnectFail.Object as string;
+                        Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_ConnectFail.Object;
                         break;
                     case COMConnectState.SelectCOM:
-                        Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_SelectCOM.Object as string;
+                        Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_SelectCOM.Object;
                         break;
                     default:
                         break;
@@ -275,14 +275,14 @@ namespace TerminalFramework4.Views
                     switch (connectState)
                     {
                         case COMConnectState.Connected:
-                            Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_Connected.Object as string;
+                            Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_Connected.Object;
                             break;
 
                         case COMConnectState.ConnectFail:
-                            Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_ConnectFail.Object as string;
+                            Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_ConnectFail.Object;
                             break;
                         case COMConnectState.SelectCOM:
-                            Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_SelectCOM.Object as string;
+                            Com_VerifyText.Text = settingClass.language.Setting_COMVerifyText_SelectCOM.Object;
                             break;
                         default:
                             break;

@@ -184,7 +184,7 @@ namespace MVVMGUITest.MVVM.Models
                     // Entries are (current address, requested address) pairs. For example, 0x05
                     // with a change to 0x07 queues (0x05, 0x07); a later change to 0x08 queues
                     // (0x05, 0x08) as a second entry.
-                    if (senser.AddressChangeFlag.Object != (byte)0x00 && ChangeAddressBuffer.Contains(new KeyValuePair<byte,byte>(senser.Address.Object,senser.AddressChangeFlag.Object)) == false)
+                    if (senser.AddressChangeFlag.Object != 0x00 && ChangeAddressBuffer.Contains(new KeyValuePair<byte,byte>(senser.Address.Object,senser.AddressChangeFlag.Object)) == false)
                     {
                         ChangeAddressBuffer.Enqueue(new KeyValuePair<byte, byte>(senser.Address.Object, senser.AddressChangeFlag.Object));
                     }
@@ -265,7 +265,7 @@ namespace MVVMGUITest.MVVM.Models
 
         private IEnumerator GetEnumerator()
         {
-            return (IEnumerator)this;
+            return this;
         }
 
         bool IEnumerator.MoveNext()
