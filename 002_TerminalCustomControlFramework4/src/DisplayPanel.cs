@@ -259,7 +259,6 @@ namespace TerminalCustomControl_Framework4
         /// </summary>
         private static object CoerceChecked(DependencyObject d, object baseValue)
         {
-            DisplayPanel MyButton = (d as DisplayPanel);
             if(!(bool)baseValue) InnerBorderUnSelected(d);
             else InnerBorderSelected(d);
             return (bool)baseValue;
@@ -267,7 +266,6 @@ namespace TerminalCustomControl_Framework4
 
         private static void OnCheckedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            DisplayPanel MyButton = (d as DisplayPanel);
             if (!(bool)e.NewValue) InnerBorderUnSelected(d);
             else InnerBorderSelected(d);
         }
@@ -493,13 +491,11 @@ namespace TerminalCustomControl_Framework4
         /// </summary>
         private static object CoerceCancelChecked(DependencyObject d, object baseValue)
         {
-            DisplayPanel MyButton = (d as DisplayPanel);
             return (bool)baseValue;
         }
 
         private static void OnCancelCheckedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            DisplayPanel MyButton = (d as DisplayPanel);
         }
 
         public bool IsMouseOnCancelButton
@@ -643,7 +639,6 @@ namespace TerminalCustomControl_Framework4
         }
         private static bool IsValidTemperature(object value)
         {
-            double m_Temp = (double)value;
             return true;
         }
 

@@ -39,7 +39,6 @@ namespace TerminalCustomControl_Framework4 {
     /// Returns the incoming value unchanged.
     /// </summary>
     private static object CoerceChecked(DependencyObject d, object baseValue) {
-      AddButton current = d as AddButton;
       return (bool)baseValue;
     }
 
@@ -47,7 +46,6 @@ namespace TerminalCustomControl_Framework4 {
     /// This handler has no effect on the control.
     /// </summary>
     private static void OnCheckedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
-      AddButton current = d as AddButton;
     }
 
     public static RoutedEvent ClickedEvent;
@@ -122,14 +120,12 @@ namespace TerminalCustomControl_Framework4 {
     /// Accepts every double, including NaN.
     /// </summary>
     private static bool IsValidReading(object value) {
-      Double V = (double)value;
       return true;
     }
     /// <summary>
     /// Returns the incoming value unchanged.
     /// </summary>
     private static object CoerceCurrentReading(DependencyObject d, object baseValue) {
-      double c = (d as CurrentTextBox).Current;
       return (double)baseValue;
     }
     private static void OnCurrentReadingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {

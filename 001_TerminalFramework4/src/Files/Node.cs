@@ -61,7 +61,7 @@ namespace Files
                             return null;
                     }
                 }
-                catch (Exception E)
+                catch (Exception)
                 {
                     return null;
                 }
@@ -116,7 +116,7 @@ namespace Files
                             break;
                     }
                 }
-                catch (Exception E)
+                catch (Exception)
                 {
                     MessageBox.Show(ErrorDiscription.E_N1);
                 }

@@ -328,8 +328,8 @@ namespace TerminalFramework4.Views
 
         private SignedData ConvertData(string s)
         {
-            SignedData signedData = new SignedData();
-            double data = new double();
+            SignedData signedData;
+            double data;
             double mul = 1;
             // The raw reply must be exactly 8 characters including CR LF, so the payload is 6
             // characters. Any other length, or a parse failure, gives a default SignedData.

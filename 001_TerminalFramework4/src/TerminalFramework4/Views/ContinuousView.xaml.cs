@@ -238,7 +238,6 @@ namespace TerminalFramework4.Views
         /// </summary>
         private SignedData ConvertData(string s)
         {
-            SignedData result = new SignedData();
             double value = 0;
             double unit = 1;
             if (s.Length != 8)
@@ -280,7 +279,7 @@ namespace TerminalFramework4.Views
                     return new SignedData(SignedData.Sign_t.DC, Math.Round(value - ResetValue, 3));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return new SignedData();

@@ -904,7 +904,6 @@ namespace TerminalFramework4.Views
                 writeByte.AddLast(c);
             }
 
-            name = new byte[2];
             name = BitConverter.GetBytes(temp);
 
             writeByte.AddLast(name[0]);
