@@ -135,8 +135,8 @@ namespace TerminalCustomControl_Framework4
         /// </summary>
         public static void InnerBorderSelected(DependencyObject d)
         {
-            DisplayPanel BVToolBarIconButton = d as DisplayPanel;
-            Border ib = BVToolBarIconButton.Template?.FindName("InnerBorder", BVToolBarIconButton) as Border;
+            DisplayPanel panel = d as DisplayPanel;
+            Border ib = panel.Template?.FindName("InnerBorder", panel) as Border;
             if (ib == null)
                 return;
             DoubleAnimation DA = new DoubleAnimation();
@@ -155,8 +155,8 @@ namespace TerminalCustomControl_Framework4
         /// </summary>
         public static void InnerBorderUnSelected(DependencyObject d)
         {
-            DisplayPanel BVToolBarIconButton = d as DisplayPanel;
-            Border ib = BVToolBarIconButton.Template?.FindName("InnerBorder", BVToolBarIconButton) as Border;
+            DisplayPanel panel = d as DisplayPanel;
+            Border ib = panel.Template?.FindName("InnerBorder", panel) as Border;
             if (ib == null)
                 return;
             DoubleAnimation DA = new DoubleAnimation();
@@ -567,17 +567,17 @@ namespace TerminalCustomControl_Framework4
         /// </summary>
         private static void OnCurrentReadingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            DisplayPanel numericLabel = d as DisplayPanel;
+            DisplayPanel panel = d as DisplayPanel;
             switch ((MeasureType_t)e.NewValue)
             {
                 case MeasureType_t.AC:
-                    numericLabel.MeasureTypeText = "AC";
+                    panel.MeasureTypeText = "AC";
                     break;
                 case MeasureType_t.DC:
-                    numericLabel.MeasureTypeText = "DC";
+                    panel.MeasureTypeText = "DC";
                     break;
                 default:
-                    numericLabel.MeasureTypeText = "";
+                    panel.MeasureTypeText = "";
                     break;
             }
         }
@@ -601,28 +601,28 @@ namespace TerminalCustomControl_Framework4
         /// </summary>
         private static object CoerceMeasureType(DependencyObject d, object baseValue)
         {
-            DisplayPanel MyButton = d as DisplayPanel;
+            DisplayPanel panel = d as DisplayPanel;
             if ((bool)baseValue)
             {
-                MyButton.MeasureTypeVisibility = Visibility.Visible;
+                panel.MeasureTypeVisibility = Visibility.Visible;
             }
             else
             {
-                MyButton.MeasureTypeVisibility = Visibility.Hidden;
+                panel.MeasureTypeVisibility = Visibility.Hidden;
             }
             return (bool)baseValue;
         }
 
         private static void OnEnMeasureTypeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            DisplayPanel MyButton = d as DisplayPanel;
+            DisplayPanel panel = d as DisplayPanel;
             if ((bool)e.NewValue)
             {
-                MyButton.MeasureTypeVisibility = Visibility.Visible;
+                panel.MeasureTypeVisibility = Visibility.Visible;
             }
             else
             {
-                MyButton.MeasureTypeVisibility = Visibility.Hidden;
+                panel.MeasureTypeVisibility = Visibility.Hidden;
             }
         }
 
@@ -653,9 +653,9 @@ namespace TerminalCustomControl_Framework4
         /// </summary>
         private static void OnTemperatureChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            DisplayPanel MyButton = d as DisplayPanel;
+            DisplayPanel panel = d as DisplayPanel;
             string s1 = ((double)e.NewValue).ToString("F1");
-            MyButton.TempText = s1 + "°C";
+            panel.TempText = s1 + "°C";
         }
 
         public string TempText
@@ -676,32 +676,32 @@ namespace TerminalCustomControl_Framework4
         /// </summary>
         private static object CoerceEnTemp(DependencyObject d, object baseValue)
         {
-            DisplayPanel MyButton = d as DisplayPanel;
+            DisplayPanel panel = d as DisplayPanel;
             if ((bool)baseValue)
             {
-                MyButton.TempLabelVisibility = Visibility.Visible;
-                MyButton.TempImageVisibility = Visibility.Visible;
+                panel.TempLabelVisibility = Visibility.Visible;
+                panel.TempImageVisibility = Visibility.Visible;
             }
             else
             {
-                MyButton.TempLabelVisibility = Visibility.Hidden;
-                MyButton.TempImageVisibility = Visibility.Hidden;
+                panel.TempLabelVisibility = Visibility.Hidden;
+                panel.TempImageVisibility = Visibility.Hidden;
             }
             return (bool)baseValue;
         }
 
         private static void OnEnTempChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            DisplayPanel MyButton = d as DisplayPanel;
+            DisplayPanel panel = d as DisplayPanel;
             if ((bool)e.NewValue)
             {
-                MyButton.TempLabelVisibility = Visibility.Visible;
-                MyButton.TempImageVisibility = Visibility.Visible;
+                panel.TempLabelVisibility = Visibility.Visible;
+                panel.TempImageVisibility = Visibility.Visible;
             }
             else
             {
-                MyButton.TempLabelVisibility = Visibility.Hidden;
-                MyButton.TempImageVisibility = Visibility.Hidden;
+                panel.TempLabelVisibility = Visibility.Hidden;
+                panel.TempImageVisibility = Visibility.Hidden;
             }
         }
 
@@ -740,14 +740,14 @@ namespace TerminalCustomControl_Framework4
         /// </summary>
         private static object CoerceAddress(DependencyObject d, object baseValue)
         {
-            DisplayPanel MyButton = d as DisplayPanel;
-            MyButton.AddressText = ((byte)baseValue).ToString("X2") + "H";
+            DisplayPanel panel = d as DisplayPanel;
+            panel.AddressText = ((byte)baseValue).ToString("X2") + "H";
             return (byte)baseValue;
         }
         private static void OnAdressChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            DisplayPanel MyButton = d as DisplayPanel;
-            MyButton.AddressText = ((byte)e.NewValue).ToString("X2") + "H";
+            DisplayPanel panel = d as DisplayPanel;
+            panel.AddressText = ((byte)e.NewValue).ToString("X2") + "H";
         }
 
         /// <summary>

@@ -130,27 +130,27 @@ namespace TerminalCustomControl_Framework4 {
     }
     private static void OnCurrentReadingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
       CurrentTextBox current = d as CurrentTextBox;
-      Double Label = (double)e.NewValue;
+      Double reading = (double)e.NewValue;
       // Negative zero compares equal to zero, so -0.0 gets a space rather than "-".
-      if (Label < 0) current.SignText = "-";
+      if (reading < 0) current.SignText = "-";
       else current.SignText = " ";
-      Label = Math.Abs(Label);
+      reading = Math.Abs(reading);
       // SignText is set before this check, so a NaN or infinite reading, which has no digits to
       // split, clears the sign to a space or "-" but leaves IntergerText and DigitText showing the
       // previous reading.
-      if (Double.IsNaN(Label) || Double.IsInfinity(Label)) return;
+      if (Double.IsNaN(reading) || Double.IsInfinity(reading)) return;
       string stringFormat;
       // The width of the decimal part shrinks as the whole part grows, so the reading keeps four
       // significant digits, e.g. 123.45 gives "123.5", 12.345 gives "12.35" (F2 rounds half away
       // from zero), 1.2345 gives "1.235". Rounding can carry into the whole part: 9.9996 uses F3
       // and becomes "10.000".
-      if (Label >= 100) stringFormat = "F1";
-      else if (Label >= 10) stringFormat = "F2";
+      if (reading >= 100) stringFormat = "F1";
+      else if (reading >= 10) stringFormat = "F2";
       else stringFormat = "F3";
       // The invariant culture makes the decimal separator always '.', so the split gives exactly
       // the whole part and the digits after it. For -12.3456 the result is SignText "-",
       // IntergerText "12", DigitText ".35".
-      string[] results = Label.ToString(stringFormat, CultureInfo.InvariantCulture).Split('.');
+      string[] results = reading.ToString(stringFormat, CultureInfo.InvariantCulture).Split('.');
       current.IntergerText = results[0];
       current.DigitText = "." + results[1];
     }
@@ -177,11 +177,11 @@ namespace TerminalCustomControl_Framework4 {
     }
     private static void OnLabelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
       CurrentTextBox current = d as CurrentTextBox;
-      Double Label = (double)e.NewValue;
-      if (Label < 0) current.SignText = "-";
+      Double reading = (double)e.NewValue;
+      if (reading < 0) current.SignText = "-";
       else current.SignText = " ";
-      double integer = Math.Truncate(Math.Abs(Label));
-      double digit = Math.Abs(Label) - integer;
+      double integer = Math.Truncate(Math.Abs(reading));
+      double digit = Math.Abs(reading) - integer;
       if (integer >= 100) digit *= 10;
       else if (integer >= 10) digit *= 100;
       else digit *= 1000;

@@ -10,7 +10,7 @@ namespace Files
     /// </summary>
     public class Node
     {
-        private object _Type;
+        private object _Data;
         private Variable V_t;
         public Variable Variable
         {
@@ -31,30 +31,30 @@ namespace Files
                     switch (V_t)
                     {
                         case Variable.Double:
-                            return (double)_Type;
+                            return (double)_Data;
 
                         case Variable.Float:
-                            return (float)_Type;
+                            return (float)_Data;
 
                         case Variable.Binary:
                         case Variable.Int:
-                            return (int)_Type;
+                            return (int)_Data;
 
                         case Variable.String:
-                            return (string)_Type;
+                            return (string)_Data;
 
                         case Variable.Char:
-                            return (char)_Type;
+                            return (char)_Data;
 
                         case Variable.Byte:
-                            return (byte)_Type;
+                            return (byte)_Data;
 
                         case Variable.Boolean:
-                            return (bool)_Type;
+                            return (bool)_Data;
 
                         case Variable.Hex:
                         case Variable.Long:
-                            return (long)_Type;
+                            return (long)_Data;
 
                         default:
 
@@ -75,39 +75,39 @@ namespace Files
                         case Variable.Double:
                             // Casting through dynamic allows numeric conversion of a boxed value.
                             // For example, a boxed int 5 on a Double node becomes 5.0, where a
-                            // plain unbox would throw. On failure E_N1 is shown and _Type keeps
+                            // plain unbox would throw. On failure E_N1 is shown and _Data keeps
                             // its old value.
-                            _Type = (double)(dynamic)value;
+                            _Data = (double)(dynamic)value;
                             break;
 
                         case Variable.Float:
-                            _Type = (float)(dynamic)value;
+                            _Data = (float)(dynamic)value;
                             break;
 
                         case Variable.Binary:
                         case Variable.Int:
-                            _Type = (int)(dynamic)value;
+                            _Data = (int)(dynamic)value;
                             break;
 
                         case Variable.String:
-                            _Type = (string)(dynamic)value;
+                            _Data = (string)(dynamic)value;
                             break;
 
                         case Variable.Char:
-                            _Type = (char)(dynamic)value;
+                            _Data = (char)(dynamic)value;
                             break;
 
                         case Variable.Byte:
-                            _Type = (byte)(dynamic)value;
+                            _Data = (byte)(dynamic)value;
                             break;
 
                         case Variable.Boolean:
-                            _Type = (bool)(dynamic)value;
+                            _Data = (bool)(dynamic)value;
                             break;
 
                         case Variable.Long:
                         case Variable.Hex:
-                            _Type = (long)(dynamic)value;
+                            _Data = (long)(dynamic)value;
                             break;
 
                         // The NaN kind, or any kind not listed, stores nothing.
@@ -246,40 +246,40 @@ namespace Files
             switch (Variable)
             {
                 case Variable.Boolean:
-                    return _Type.ToString();
+                    return _Data.ToString();
 
                 case Variable.Double:
-                    return _Type.ToString() + "d";
+                    return _Data.ToString() + "d";
 
                 case Variable.Float:
-                    return _Type.ToString() + "f";
+                    return _Data.ToString() + "f";
 
                 case Variable.String:
-                    return "\"" + _Type.ToString() + "\"";
+                    return "\"" + _Data.ToString() + "\"";
 
                 case Variable.Int:
-                    return _Type.ToString();
+                    return _Data.ToString();
 
                 case Variable.Long:                    
-                    return (long)_Type + "";
+                    return (long)_Data + "";
 
                 case Variable.Hex:
                     // Hex uses lowercase digits and is padded to at least two of them. Example: 10
                     // gives "0x0a" and 255 gives "0xff".
-                    if ((long)_Type < 16)
-                        return "0x0" + Convert.ToString((long)_Type, 16);
+                    if ((long)_Data < 16)
+                        return "0x0" + Convert.ToString((long)_Data, 16);
                     else
-                        return "0x" + Convert.ToString((long)_Type, 16);
+                        return "0x" + Convert.ToString((long)_Data, 16);
 
                 case Variable.Binary:
                     // Binary is padded to at least eight digits. Example: 5 gives "0b00000101".
-                    string R = Convert.ToString((int)_Type, 2);
+                    string R = Convert.ToString((int)_Data, 2);
                     while (R.Length < 8)
                         R = "0" + R;
                     return "0b" + R;
                 default:
-                    // A NaN node stores nothing, so _Type may be null here.
-                    return "(" + Variable.ToString() + ")" + _Type;
+                    // A NaN node stores nothing, so _Data may be null here.
+                    return "(" + Variable.ToString() + ")" + _Data;
             }
         }
 

@@ -897,17 +897,17 @@ namespace TerminalFramework4.Views
             uint temp = 0xffff;
             writeByte = new LinkedList<byte>();
 
-            byte[] name;
+            byte[] crcBytes;
             foreach (byte c in bs)
             {
                 temp = CRC(temp, c);
                 writeByte.AddLast(c);
             }
 
-            name = BitConverter.GetBytes(temp);
+            crcBytes = BitConverter.GetBytes(temp);
 
-            writeByte.AddLast(name[0]);
-            writeByte.AddLast(name[1]);
+            writeByte.AddLast(crcBytes[0]);
+            writeByte.AddLast(crcBytes[1]);
 
             settingClass.serialPort.Write(writeByte.ToArray());
             return new byte[] { writeByte.ElementAt(0), writeByte.ElementAt(1) };
