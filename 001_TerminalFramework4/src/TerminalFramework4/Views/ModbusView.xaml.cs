@@ -28,8 +28,7 @@ namespace TerminalFramework4.Views
         public TerminalCustomControl_Framework4.AddButton addButton = new TerminalCustomControl_Framework4.AddButton();
         public TerminalCustomControl_Framework4.LoadingSpinner LoadingSpinner = new TerminalCustomControl_Framework4.LoadingSpinner();
         /// <summary>
-        /// Highest address scanned and offered in the drop-down. InitialSearch compares against the
-        /// literal 21, which must stay maxaddress + 1.
+        /// Highest address scanned and offered in the drop-down.
         /// </summary>
         byte maxaddress = 20;
         AddressList Addresslist = new AddressList();
@@ -537,10 +536,9 @@ namespace TerminalFramework4.Views
 
                             searchIndex++;
 
-                            // 21 is maxaddress + 1, and both must stay in step. After address 20
-                            // (14H) is handled, searchIndex becomes 21 and the next tick leaves
-                            // the scan.
-                            if (searchIndex < 21)
+                            // After maxaddress (14H) is handled, searchIndex passes it and the
+                            // next tick leaves the scan.
+                            if (searchIndex <= maxaddress)
                             {
                                 ScanText.Text = searchIndex.ToString("X2") + "H";
                                 SearchAddress((byte)searchIndex);
